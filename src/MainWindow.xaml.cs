@@ -530,7 +530,7 @@ namespace Launcher
         {
         }
 
-        public void ProcessEff(int data)
+        public void ProcessEff(double data)
         {
             Dispatcher.Invoke(() => { return UpdaterProgressBar.Value = data; });
         }
