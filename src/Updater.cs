@@ -161,6 +161,7 @@ namespace Launcher
                             {
                                 await Task.Delay(1);
                                 Data.IS_LAUNCHER_UPDATE_FILES = true;
+                                AnimationGameUpdate();
 
                                 foreach (var files in dir.GetDirectories())
                                 {
