@@ -528,6 +528,12 @@ namespace Launcher
 
         private void Mainwin_LocationChanged(object sender, EventArgs e)
         {
+            winLogin.Top = Top + 198;
+            winLogin.Left = Left + 238;
+            winSetting.Top = Top + 198;
+            winSetting.Left = Left + 238;
+            winVerif.Top = Top + 221;
+            winVerif.Left = Left + 356;
         }
 
         public void ProcessEff(double data)
