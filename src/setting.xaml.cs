@@ -796,10 +796,7 @@ namespace Launcher
             // last Apply exist only in GameSetting after the window closes.
             Data.IS_SETTING_PANEL_OPEN = false;
             MainWindow.MW.CanStartGame();
-
-            // Unlike the X button, this really closes the window. The caller has to create a new
-            // Setting before it can be shown again.
-            Close();
+            Opacity = 0;
         }
 
         /// <summary>
