@@ -11,6 +11,26 @@ namespace Launcher.Tests
     public class UpdateTests
     {
         [Fact]
+        public void ReadUrlReadsUpdateVersionNumbers()
+        {
+            string ver = "[Version]\r\nUpdaterVersion=12\r\nPatchFileVersion=345\r\nServerState=0\r\n";
+
+            Assert.Equal(12, IniFile.ReadUrl(ver, "UpdaterVersion"));
+            Assert.Equal(345, IniFile.ReadUrl(ver, "PatchFileVersion"));
+            Assert.Equal(0, IniFile.ReadUrl(ver, "ServerState"));
+            Assert.Equal(-1, IniFile.ReadUrl(ver, "LauncherVersion"));
+        }
+
+        [Fact]
+        public void ReadUrlStrMD5ReadsPatchHashWithoutLineEnd()
+        {
+            string hashes = "ps0001.patch=0cc175b9c0f1b6a831c399e269772661\r\nps0002.patch=900150983cd24fb0d6963f7d28e17f72\r\n";
+
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", IniFile.ReadUrlStrMD5(hashes, "ps0002.patch"));
+            Assert.Equal("", IniFile.ReadUrlStrMD5(hashes, "ps0003.patch"));
+        }
+
+        [Fact]
         public void Md5HashGivesLowercaseHexOfTextAndOfFile()
         {
             string path = Path.GetTempFileName();
