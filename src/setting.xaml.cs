@@ -793,7 +793,7 @@ namespace Launcher
         private void ButtonSettingOK(object sender, RoutedEventArgs e)
         {
             // OK does not save anything. Only Apply writes the files, so changes made since the
-            // last Apply exist only in GameSetting after the window closes.
+            // last Apply exist only in GameSetting after the panel is hidden.
             Data.IS_SETTING_PANEL_OPEN = false;
             MainWindow.MW.CanStartGame();
             Opacity = 0;
