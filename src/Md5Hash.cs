@@ -22,9 +22,9 @@ namespace Launcher
         /// </summary>
         public static string GetMd5Hash(string fileName)
         {
-            using (file = File.OpenRead(fileName))
+            using (Stream stream = file = File.OpenRead(fileName))
             {
-                return Convert.ToHexStringLower(MD5.HashData(file));
+                return Convert.ToHexStringLower(MD5.HashData(stream));
             }
         }
     }
