@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Xunit;
@@ -37,7 +38,7 @@ namespace Launcher.Tests
         [Fact]
         public void SavedLoginsKeepEachLoginOnceWithItsNewestPassword()
         {
-            string roaming = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\IcarusPhoenix\";
+            string roaming = (string)typeof(Data).GetField("roaming", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             string file = roaming + "Data";
             bool hadDir = Directory.Exists(roaming);
             byte[] before = File.Exists(file) ? File.ReadAllBytes(file) : null;
