@@ -106,6 +106,7 @@ namespace Launcher {
                     MessageDialog.Display("Ошибка", "При отправке запроса произошла ошибка.\r\n\r\n" + e.Message, true);
                 else
                     MessageDialog.Display("Error", "An error occurred while sending the request.\r\n\r\n" + e.Message, true);
+                return;
             }
             try {
                 int requestedBytes; int bytes_read;
