@@ -73,6 +73,10 @@ namespace Launcher{
                                 MessageDialog.Display("Error", "Unable to download file.\r\nCheck if you have an internet connection.", true);
                         }
                     }
+                }else{
+                    countTotalLoadFiles++;
+                    loadFileId++;
+                    LoadFiles();
                 }
             }
             catch (Exception e) {
