@@ -61,6 +61,7 @@ namespace Launcher
             while (updateNumber <= Data.SERVER_CLIENT_VERSION)
             {
                 currentUpdate++;
+                bool patched = false;
 
                 try
                 {
@@ -171,6 +172,8 @@ namespace Launcher
                                 SahData.PatchFiles(dir);
                                 Helper.DeleteDir(dirTemp, 50);
                             }
+
+                            patched = true;
                         }
                         else
                         {
@@ -195,6 +198,7 @@ namespace Launcher
                 catch (Exception err)
                 {
                     Log.WriteLog(err.ToString());
+                    Data.IS_LAUNCHER_UPDATE_FILES = false;
 
                     if (Data.LANGUAGES_GAME == "rus")
                         MessageDialog.Display("Ошибка", "Не удалось обновить файлы игры.\r\nСделайте полную проверку клиента игры.\r\n\r\nError: " + Data.ERR_FILE_NAME, false);
@@ -206,7 +210,7 @@ namespace Launcher
                 }
                 finally
                 {
-                    if (!error_load_path)
+                    if (patched)
                     {
                         IncrementLocalClientVersion();
                     }
