@@ -48,6 +48,7 @@ namespace Launcher
 			{
 				isFirstCheck = true;
 				countLoadFilesAll = 0;
+				countTotalLoadFiles = 1;
 				int num = 0;
 				XmlDocument xmlDocument = new XmlDocument();
 				FILES = new Dictionary<int, Files>();

@@ -147,8 +147,9 @@ namespace Launcher
 		{
 			try
 			{
-				WebClient webClient = new WebClient();
-				string text = new StreamReader(webClient.OpenRead(Data.SERVER_CLIENT_FOLDER + "client_hash.ini")).ReadToEnd();
+				using WebClient webClient = new WebClient();
+				using StreamReader reader = new StreamReader(webClient.OpenRead(Data.SERVER_CLIENT_FOLDER + "client_hash.ini"));
+				string text = reader.ReadToEnd();
 				Data.CLIENT_HASH = new Dictionary<string, string>();
 				string[] array = text.Split(new char[1] { '\n' });
 				for (int i = 0; i < array.Length; i++)
@@ -177,8 +178,9 @@ namespace Launcher
 		{
 			try
 			{
-				WebClient webClient = new WebClient();
-				string text = new StreamReader(webClient.OpenRead(Data.SERVER_CLIENT_FOLDER + "client_files.ini")).ReadToEnd();
+				using WebClient webClient = new WebClient();
+				using StreamReader reader = new StreamReader(webClient.OpenRead(Data.SERVER_CLIENT_FOLDER + "client_files.ini"));
+				string text = reader.ReadToEnd();
 				Data.CLIENT_FILES = new Dictionary<int, string>();
 				string[] array = text.Split(new char[1] { '\n' });
 				string[] array2;
@@ -231,7 +233,8 @@ namespace Launcher
 				httpWebRequest.UserAgent = "Mozilla/5.0 (compatible; MSIE 9.0; Windows NT 6.1; WOW64; Trident/5.0; BOIE9;ENUS)";
 				httpWebRequest.Accept = "application/xml";
 				httpWebRequest.ContentLength = 0L;
-				string text3 = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001)).ReadToEnd();
+				using StreamReader reader = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001));
+				string text3 = reader.ReadToEnd();
 				if (text3 != "OK")
 				{
 					Log.WriteLog("Report: " + text3);

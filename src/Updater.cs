@@ -21,12 +21,13 @@ namespace Launcher
 
             try
             {
-                WebClient _wc = new WebClient();
+                using WebClient _wc = new WebClient();
 
-                string UrlHashFile = new StreamReader
+                using StreamReader hashReader = new StreamReader
                     (
                         _wc.OpenRead(Data.SERVER_PATH_FOLDER + "patch_hash.ini")
-                    ).ReadToEnd();
+                    );
+                string UrlHashFile = hashReader.ReadToEnd();
 
                 Data.PATCH_HASH = new string[Data.SERVER_CLIENT_VERSION];
 
@@ -206,6 +207,7 @@ namespace Launcher
                         MessageDialog.Display("Error", "Failed to update game files.\r\nMake a full check of the game client.\r\n\r\nError: " + Data.ERR_FILE_NAME, false);
 
                     MainWindow.MW.ProcessVerificationOn();
+                    wc.Dispose();
                     return;
                 }
                 finally
@@ -223,7 +225,7 @@ namespace Launcher
 
             if (error_load_path)
             {
-                currentUpdate--;
+                currentUpdate = 0;
                 UpdateClient();
             }
             else

@@ -223,6 +223,7 @@ namespace Launcher
                             });
                             countNotFound++;
                             countError++;
+                            allFilesCount++;
                         }
                         else
                         {
@@ -231,7 +232,6 @@ namespace Launcher
                             logBoxTxt(" -> ", colorGrey);
                             logBoxTxt("OK\r", colorGreen);
                         }
-                        allFilesCount++;
                     }
                 }
 
