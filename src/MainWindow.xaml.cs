@@ -932,7 +932,7 @@ namespace Launcher
             Dispatcher.Invoke(() => { return img4.Source = new BitmapImage(new Uri(Data.BANER_IMG_URL + dataImg[3] + @"?1", UriKind.Absolute)){CreateOptions = BitmapCreateOptions.IgnoreImageCache}; });
             Dispatcher.Invoke(() => { return img5.Source = new BitmapImage(new Uri(Data.BANER_IMG_URL + dataImg[4] + @"?1", UriKind.Absolute)){CreateOptions = BitmapCreateOptions.IgnoreImageCache}; });
             newsReady = true;
-            SwitchingNews(prevNews);
+            Dispatcher.Invoke(() => SwitchingNews(prevNews));
             if (newsRun == false) AutoSwitchingNews();
         }
 
