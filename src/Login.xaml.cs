@@ -630,6 +630,7 @@ namespace Launcher
                         listBox.Visibility = Visibility.Visible;
 
                     // Выводим логины.
+                    listBox.Items.Clear();
                     for (int i = 0; i < Data.LOGIN_ALL.Length; i++)
                     {
                         if (Data.LOGIN_ALL[i] == Data.LOGIN)
