@@ -367,7 +367,8 @@ namespace Launcher
                 hr.Accept = "application/xml";
                 hr.ContentLength = 0;
 
-                json = new StreamReader(((HttpWebResponse)hr.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001)).ReadToEnd();
+                using StreamReader reader = new StreamReader(((HttpWebResponse)hr.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001));
+                json = reader.ReadToEnd();
             }
             catch (Exception e)
             {
@@ -400,7 +401,8 @@ namespace Launcher
                 hr.Accept = "application/xml";
                 hr.ContentLength = 0;
 
-                json = new StreamReader(((HttpWebResponse)hr.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001)).ReadToEnd();
+                using StreamReader reader = new StreamReader(((HttpWebResponse)hr.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001));
+                json = reader.ReadToEnd();
             }
             catch (Exception e)
             {
@@ -556,6 +558,7 @@ namespace Launcher
                     MessageDialog.Display("Ошибка", "Ключ авторизации не получен.\r\nОбратитесь в службу поддержки.", false);
                 else
                     MessageDialog.Display("Error", "Authorization key not received.\r\nContact Support.", false);
+                VisibleButtonEnter();
             }
             catch (Exception e)
             {

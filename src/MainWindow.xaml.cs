@@ -118,6 +118,11 @@ namespace Launcher
 
         private void Wc_DownloadVideoCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                Log.WriteLog(e.Error.ToString());
+                return;
+            }
             downloadVideo = false;
             CheckVideo(100);
         }
@@ -169,8 +174,9 @@ namespace Launcher
             {
                 if (Helper.FileExistsUrl(Data.VER_URL))
                 {
-                    WebClient client = new WebClient();
-                    var ver = new StreamReader(client.OpenRead(Data.VER_URL)).ReadToEnd();
+                    using WebClient client = new WebClient();
+                    using var reader = new StreamReader(client.OpenRead(Data.VER_URL));
+                    var ver = reader.ReadToEnd();
                     client.Dispose();
 
                     // Получаем данные о версии обновления лаунчера, игры и статус сервера.
@@ -397,7 +403,7 @@ namespace Launcher
             catch (Exception e)
             {
                 Log.WriteLog(e.ToString());
-                if (File.Exists(Data.PROCESS_LAUNCHER_OLD)) File.Move(Data.PROCESS_LAUNCHER_OLD, Data.PROCESS_LAUNCHER + ".exe");
+                if (File.Exists(Data.PROCESS_LAUNCHER_OLD)) File.Move(Data.PROCESS_LAUNCHER_OLD, Data.PROCESS_LAUNCHER + ".exe", true);
                 await Task.Delay(2000);
                 LauncherReplacement();
             }
@@ -899,6 +905,7 @@ namespace Launcher
                         n++;
                     }
                 }
+                xmlReader.Close();
 
                 if (getAttributeCount == 12)
                 {
