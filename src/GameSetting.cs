@@ -75,7 +75,7 @@ namespace Launcher
         {
             try {
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-                XmlReader reader = XmlReader.Create(graphicFileName);
+                using XmlReader reader = XmlReader.Create(graphicFileName);
 
                 // XML 데이터를 읽어들이면서 원하는 데이터가 있으면 처리를 진행합니다.
                 while (reader.Read()) {
@@ -239,7 +239,7 @@ namespace Launcher
         {
             try {
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-                XmlReader reader = XmlReader.Create(soundFileName);
+                using XmlReader reader = XmlReader.Create(soundFileName);
 
                 // XML 데이터를 읽어들이면서 원하는 데이터가 있으면 처리를 진행합니다.
                 while (reader.Read()) {
@@ -299,7 +299,7 @@ namespace Launcher
                 settings.OmitXmlDeclaration = true;
                 settings.NewLineOnAttributes = false;
 
-                XmlWriter writerGraphic = XmlWriter.Create(graphicFileName, settings);
+                using XmlWriter writerGraphic = XmlWriter.Create(graphicFileName, settings);
                 writerGraphic.WriteStartDocument();
                 writerGraphic.WriteStartElement("GraphicOption");
                 {
@@ -309,8 +309,6 @@ namespace Launcher
                     writerGraphic.WriteEndElement();
 
                     writerGraphic.WriteStartElement("screenmode"); writerGraphic.WriteAttributeString("value", screenMode.ToString()); writerGraphic.WriteEndElement();
-
-                    writerGraphic.WriteStartElement("resolution"); writerGraphic.WriteAttributeString("value", resolution.ToString()); writerGraphic.WriteEndElement();
 
                     writerGraphic.WriteStartElement("resolution"); writerGraphic.WriteAttributeString("value", resolution.ToString()); writerGraphic.WriteEndElement();
 
@@ -365,7 +363,7 @@ namespace Launcher
                 writerGraphic.Close();
 
 
-                XmlWriter writerSound = XmlWriter.Create(soundFileName, settings);
+                using XmlWriter writerSound = XmlWriter.Create(soundFileName, settings);
                 writerSound.WriteStartDocument();
                 writerSound.WriteStartElement("SoundOption");
                 {

@@ -16,8 +16,8 @@ namespace Launcher
         #region Переменные
 
         /// <summary>
-        /// Created anew on every Apply click. Each timer clears the status label one second after
-        /// that save.
+        /// Created anew on every Apply click, after the previous one is stopped. It clears the
+        /// status label one second after the last save.
         /// </summary>
         private static DispatcherTimer dispTimer;
 
@@ -832,7 +832,7 @@ namespace Launcher
                 };
 
                 // первый блок
-                XmlWriter writer = XmlWriter.Create(GameSetting.graphicFileName, settings);
+                using XmlWriter writer = XmlWriter.Create(GameSetting.graphicFileName, settings);
                 // начало документа
                 writer.WriteStartDocument();
                 // GraphicOption
@@ -850,11 +850,6 @@ namespace Launcher
                 writer.WriteStartElement("screenmode");
                 writer.WriteAttributeString("value", GameSetting.screenMode.ToString());
                 // screenmode
-                writer.WriteEndElement();
-                // resolution
-                writer.WriteStartElement("resolution");
-                writer.WriteAttributeString("value", GameSetting.resolution.ToString());
-                // resolution
                 writer.WriteEndElement();
                 // resolution
                 writer.WriteStartElement("resolution");
@@ -1078,7 +1073,7 @@ namespace Launcher
                 writer.Close();
 
                 // второй блок
-                XmlWriter writer1 = XmlWriter.Create(GameSetting.soundFileName, settings);
+                using XmlWriter writer1 = XmlWriter.Create(GameSetting.soundFileName, settings);
                 // начало документа
                 writer1.WriteStartDocument();
                 // SoundOption
@@ -1112,10 +1107,11 @@ namespace Launcher
                 // The message follows the current language at save time.
                 infoSetting.Content = Data.LANGUAGES_GAME == "rus" ? "Настройки успешно сохранены!" : "Settings successfully saved!";
                 // Timer for info
+                dispTimer?.Stop();
                 dispTimer = new DispatcherTimer()
                 { Interval = TimeSpan.FromMilliseconds(1000) };
-                // Each Apply starts a new one-second timer. Timer_ClearInfo stops whichever timer
-                // dispTimer refers to when it fires.
+                // Each Apply stops the previous timer and starts a new one-second timer, which
+                // Timer_ClearInfo stops when it fires.
                 dispTimer.Tick += Timer_ClearInfo;
                 dispTimer.Start();
             }
