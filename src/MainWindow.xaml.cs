@@ -177,6 +177,7 @@ namespace Launcher
                     using WebClient client = new WebClient();
                     using var reader = new StreamReader(client.OpenRead(Data.VER_URL));
                     var ver = reader.ReadToEnd();
+                    reader.Dispose();
                     client.Dispose();
 
                     // Получаем данные о версии обновления лаунчера, игры и статус сервера.
