@@ -24,15 +24,15 @@ namespace Launcher
 			{
 				Data.FILES_MD5 = new Dictionary<int, FilesMD5>();
 				Data.FILES_DELETED = new Dictionary<int, FilesMD5>();
-				count = (countDel = 0);
+				count = countDel = 0;
 				dirRoot = Environment.CurrentDirectory + "\\Bin64";
-				DirectoryInfo directoryInfo = new DirectoryInfo(dirRoot);
-				InfoFiles(directoryInfo);
-				GetChildDirectories(directoryInfo);
+				DirectoryInfo binDirectory = new DirectoryInfo(dirRoot);
+				InfoFiles(binDirectory);
+				GetChildDirectories(binDirectory);
 				dirRoot = Environment.CurrentDirectory + "\\Game\\GameData";
-				DirectoryInfo directoryInfo2 = new DirectoryInfo(dirRoot);
-				InfoFiles(directoryInfo2);
-				GetChildDirectories(directoryInfo2);
+				DirectoryInfo gameDataDirectory = new DirectoryInfo(dirRoot);
+				InfoFiles(gameDataDirectory);
+				GetChildDirectories(gameDataDirectory);
 				dirRoot = Environment.CurrentDirectory + "\\Game";
 				InfoFiles(new DirectoryInfo(dirRoot), "gamedatas.npk");
 				if (count + countDel > 0)
@@ -72,36 +72,36 @@ namespace Launcher
 			}
 			foreach (FileInfo fileInfo in files)
 			{
-				string text;
-				string md5Hash;
-				string text2;
-				string text3;
+				string fileHash;
+				string clientHash;
+				string directory;
+				string fileNameMD5;
 				if (fileName.Length > 0 && fileInfo.Name == fileName)
 				{
-					text = (fileInfo.Name.EndsWith(".npk") ? Md5Hash.MD5Hash(fileInfo.Length.ToString()) : Md5Hash.GetMd5Hash(fileInfo.FullName));
-					text2 = fileInfo.DirectoryName.Replace(Environment.CurrentDirectory + "\\", "");
-					text3 = Md5Hash.MD5Hash(text2 + "\\" + fileInfo.Name);
-					if (!Data.CLIENT_HASH.ContainsKey(text3))
+					fileHash = (fileInfo.Name.EndsWith(".npk") ? Md5Hash.MD5Hash(fileInfo.Length.ToString()) : Md5Hash.GetMd5Hash(fileInfo.FullName));
+					directory = fileInfo.DirectoryName.Replace(Environment.CurrentDirectory + "\\", "");
+					fileNameMD5 = Md5Hash.MD5Hash(directory + "\\" + fileInfo.Name);
+					if (!Data.CLIENT_HASH.ContainsKey(fileNameMD5))
 					{
-						Helper.DeleteFile(text2 + "\\" + fileInfo.Name, 50);
+						Helper.DeleteFile(directory + "\\" + fileInfo.Name, 50);
 						Data.FILES_DELETED.Add(countDel, new FilesMD5
 						{
 							Name = fileInfo.Name,
-							NameMD5 = text3,
-							Directory = text2
+							NameMD5 = fileNameMD5,
+							Directory = directory
 						});
 						countDel++;
 					}
 					else
 					{
-						md5Hash = Data.CLIENT_HASH[text3];
-						if (string.Compare(text, md5Hash) != 0)
+						clientHash = Data.CLIENT_HASH[fileNameMD5];
+						if (string.Compare(fileHash, clientHash) != 0)
 						{
 							Data.FILES_MD5.Add(count, new FilesMD5
 							{
 								Name = fileInfo.Name,
-								NameMD5 = text3,
-								Directory = text2
+								NameMD5 = fileNameMD5,
+								Directory = directory
 							});
 							count++;
 						}
@@ -111,30 +111,30 @@ namespace Launcher
 				}
 				else if (fileName.Length == 0)
 				{
-					text = (fileInfo.Name.EndsWith(".npk") ? Md5Hash.MD5Hash(fileInfo.Length.ToString()) : Md5Hash.GetMd5Hash(fileInfo.FullName));
-					text2 = fileInfo.DirectoryName.Replace(Environment.CurrentDirectory + "\\", "");
-					text3 = Md5Hash.MD5Hash(text2 + "\\" + fileInfo.Name);
-					if (!Data.CLIENT_HASH.ContainsKey(text3))
+					fileHash = (fileInfo.Name.EndsWith(".npk") ? Md5Hash.MD5Hash(fileInfo.Length.ToString()) : Md5Hash.GetMd5Hash(fileInfo.FullName));
+					directory = fileInfo.DirectoryName.Replace(Environment.CurrentDirectory + "\\", "");
+					fileNameMD5 = Md5Hash.MD5Hash(directory + "\\" + fileInfo.Name);
+					if (!Data.CLIENT_HASH.ContainsKey(fileNameMD5))
 					{
-						Helper.DeleteFile(text2 + "\\" + fileInfo.Name, 50);
+						Helper.DeleteFile(directory + "\\" + fileInfo.Name, 50);
 						Data.FILES_DELETED.Add(countDel, new FilesMD5
 						{
 							Name = fileInfo.Name,
-							NameMD5 = text3,
-							Directory = text2
+							NameMD5 = fileNameMD5,
+							Directory = directory
 						});
 						countDel++;
 					}
 					else
 					{
-						md5Hash = Data.CLIENT_HASH[text3];
-						if (string.Compare(text, md5Hash) != 0)
+						clientHash = Data.CLIENT_HASH[fileNameMD5];
+						if (string.Compare(fileHash, clientHash) != 0)
 						{
 							Data.FILES_MD5.Add(count, new FilesMD5
 							{
 								Name = fileInfo.Name,
-								NameMD5 = text3,
-								Directory = text2
+								NameMD5 = fileNameMD5,
+								Directory = directory
 							});
 							count++;
 						}
@@ -149,14 +149,14 @@ namespace Launcher
 			{
 				using WebClient webClient = new WebClient();
 				using StreamReader reader = new StreamReader(webClient.OpenRead(Data.SERVER_CLIENT_FOLDER + "client_hash.ini"));
-				string text = reader.ReadToEnd();
+				string hashList = reader.ReadToEnd();
 				Data.CLIENT_HASH = new Dictionary<string, string>();
-				string[] array = text.Split(new char[1] { '\n' });
-				for (int i = 0; i < array.Length; i++)
+				string[] lines = hashList.Split('\n');
+				for (int i = 0; i < lines.Length; i++)
 				{
-					if (array[i].Length > 64)
+					if (lines[i].Length > 64)
 					{
-						Data.CLIENT_HASH.Add(array[i].Substring(0, 32), array[i].Substring(33, 32));
+						Data.CLIENT_HASH.Add(lines[i].Substring(0, 32), lines[i].Substring(33, 32));
 					}
 				}
 			}
@@ -180,16 +180,16 @@ namespace Launcher
 			{
 				using WebClient webClient = new WebClient();
 				using StreamReader reader = new StreamReader(webClient.OpenRead(Data.SERVER_CLIENT_FOLDER + "client_files.ini"));
-				string text = reader.ReadToEnd();
+				string filesList = reader.ReadToEnd();
 				Data.CLIENT_FILES = new Dictionary<int, string>();
-				string[] array = text.Split(new char[1] { '\n' });
-				string[] array2;
-                for (int i = 0; i < array.Length; i++)
+				string[] lines = filesList.Split('\n');
+				string[] words;
+                for (int i = 0; i < lines.Length; i++)
 				{
-					if (array[i].Length > 10)
+					if (lines[i].Length > 10)
 					{
-						array2 = array[i].Split(new char[1] { '=' });
-						Data.CLIENT_FILES.Add(Convert.ToInt32(array2[0]), array2[1].Replace("\r", ""));
+						words = lines[i].Split('=');
+						Data.CLIENT_FILES.Add(Convert.ToInt32(words[0]), words[1].Replace("\r", ""));
 					}
 				}
 			}
@@ -211,33 +211,33 @@ namespace Launcher
 		{
 			try
 			{
-				string text = "";
-				string text2 = "";
+				string filesDeleted = "";
+				string filesDamaged = "";
 				if (countDel > 0)
 				{
 					for (int i = 0; i < Data.FILES_DELETED.Count; i++)
 					{
-						text = text + Data.FILES_DELETED[i].Directory + "/" + Data.FILES_DELETED[i].Name + "|";
+						filesDeleted = filesDeleted + Data.FILES_DELETED[i].Directory + "/" + Data.FILES_DELETED[i].Name + "|";
 					}
 				}
 				if (count > 0)
 				{
 					for (int j = 0; j < Data.FILES_MD5.Count; j++)
 					{
-						text2 = text2 + Data.FILES_MD5[j].Directory + "/" + Data.FILES_MD5[j].Name + "|";
+						filesDamaged = filesDamaged + Data.FILES_MD5[j].Directory + "/" + Data.FILES_MD5[j].Name + "|";
 					}
 				}
-				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Data.REPORT_URI + "?user_id=" + Uri.EscapeDataString(Data.LOGIN) + "&files_del=" + Uri.EscapeDataString(text) + "&files_damaged=" + Uri.EscapeDataString(text2));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Data.REPORT_URI + "?user_id=" + Uri.EscapeDataString(Data.LOGIN) + "&files_del=" + Uri.EscapeDataString(filesDeleted) + "&files_damaged=" + Uri.EscapeDataString(filesDamaged));
 				httpWebRequest.Method = "GET";
 				httpWebRequest.ContentType = "text/xml; charset=UTF-8";
 				httpWebRequest.UserAgent = "Mozilla/5.0 (compatible; MSIE 9.0; Windows NT 6.1; WOW64; Trident/5.0; BOIE9;ENUS)";
 				httpWebRequest.Accept = "application/xml";
 				httpWebRequest.ContentLength = 0L;
-				using StreamReader reader = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001));
-				string text3 = reader.ReadToEnd();
-				if (text3 != "OK")
+				using StreamReader reader = new StreamReader(httpWebRequest.GetResponse().GetResponseStream(), Encoding.UTF8);
+				string response = reader.ReadToEnd();
+				if (response != "OK")
 				{
-					Log.WriteLog("Report: " + text3);
+					Log.WriteLog("Report: " + response);
 				}
 			}
 			catch (Exception ex)
