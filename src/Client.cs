@@ -49,34 +49,34 @@ namespace Launcher
 				isFirstCheck = true;
 				countLoadFilesAll = 0;
 				countTotalLoadFiles = 1;
-				int num = 0;
+				int fileId = 0;
 				XmlDocument xmlDocument = new XmlDocument();
 				FILES = new Dictionary<int, Files>();
 				xmlDocument.Load(Data.CLIENT_XML_URL);
-				foreach (XmlNode elementsByTagName in xmlDocument.GetElementsByTagName("File"))
+				foreach (XmlNode fileNode in xmlDocument.GetElementsByTagName("File"))
 				{
-					string text = "";
-					string text2 = "";
-					string text3 = "";
-					if (elementsByTagName.Attributes["Name"] != null)
+					string name = "";
+					string type = "";
+					string directory = "";
+					if (fileNode.Attributes["Name"] != null)
 					{
-						text = elementsByTagName.Attributes["Name"].Value;
+						name = fileNode.Attributes["Name"].Value;
 					}
-					if (elementsByTagName.Attributes["Type"] != null)
+					if (fileNode.Attributes["Type"] != null)
 					{
-						text2 = elementsByTagName.Attributes["Type"].Value;
+						type = fileNode.Attributes["Type"].Value;
 					}
-					if (elementsByTagName.Attributes["Directory"] != null)
+					if (fileNode.Attributes["Directory"] != null)
 					{
-						text3 = elementsByTagName.Attributes["Directory"].Value;
+						directory = fileNode.Attributes["Directory"].Value;
 					}
-					FILES.Add(num, new Files
+					FILES.Add(fileId, new Files
 					{
-						Name = text,
-						Type = text2,
-						Directory = text3
+						Name = name,
+						Type = type,
+						Directory = directory
 					});
-					num++;
+					fileId++;
 				}
 				ChekClientFiles();
 			}
@@ -176,14 +176,14 @@ namespace Launcher
 				{
 					if (isFirstCheck)
 					{
-						string text = "файл";
+						string files = "файл";
 						if (countLoadFiles > 1 && countLoadFiles <= 4)
 						{
-							text = "файла";
+							files = "файла";
 						}
 						else if (countLoadFiles > 4)
 						{
-							text = "файлов";
+							files = "файлов";
 						}
 						if (Data.PAUSE)
 						{
@@ -194,7 +194,7 @@ namespace Launcher
 							await Task.Delay(1000);
 							if (Data.LANGUAGES_GAME == "rus")
 							{
-								MessageDialog.Display("Внимание!", "Необходимо загрузить " + countLoadFiles + " " + text + " игры.\r\nНажмите ОК, чтобы продолжить.");
+								MessageDialog.Display("Внимание!", "Необходимо загрузить " + countLoadFiles + " " + files + " игры.\r\nНажмите ОК, чтобы продолжить.");
 							}
 							else
 							{
@@ -254,9 +254,9 @@ namespace Launcher
 					ThreadPool.QueueUserWorkItem(delegate
 					{
 						IxlelinFileDownloader ixlelinFileDownloader = new IxlelinFileDownloader(url, outFile);
-						ixlelinFileDownloader.ProgressChanged += new IxlelinFileDownloader.DownloadProgressChangedHandler(Wc_DownloadProgressChanged);
-						ixlelinFileDownloader.FileCompleted += new IxlelinFileDownloader.DownloadFileCompletedHandler(Wc_DownloadFileCompletedVersion);
-						ixlelinFileDownloader.FileError += new IxlelinFileDownloader.DownloadFileErrorHandler(Wc_DownloadFileError);
+						ixlelinFileDownloader.ProgressChanged += Wc_DownloadProgressChanged;
+						ixlelinFileDownloader.FileCompleted += Wc_DownloadFileCompletedVersion;
+						ixlelinFileDownloader.FileError += Wc_DownloadFileError;
 						ixlelinFileDownloader.StartDownload();
 					});
 				}
@@ -393,9 +393,9 @@ namespace Launcher
 						ThreadPool.QueueUserWorkItem(delegate
 						{
 							IxlelinFileDownloader ixlelinFileDownloader = new IxlelinFileDownloader(url, outFile);
-							ixlelinFileDownloader.ProgressChanged += new IxlelinFileDownloader.DownloadProgressChangedHandler(Wc_DownloadProgressChanged);
-							ixlelinFileDownloader.FileCompleted += new IxlelinFileDownloader.DownloadFileCompletedHandler(Wc_DownloadFileCompleted);
-							ixlelinFileDownloader.FileError += new IxlelinFileDownloader.DownloadFileErrorHandler(Wc_DownloadFileError);
+							ixlelinFileDownloader.ProgressChanged += Wc_DownloadProgressChanged;
+							ixlelinFileDownloader.FileCompleted += Wc_DownloadFileCompleted;
+							ixlelinFileDownloader.FileError += Wc_DownloadFileError;
 							ixlelinFileDownloader.StartDownload();
 						});
 					}
@@ -434,38 +434,38 @@ namespace Launcher
 
 		private static void Wc_DownloadProgressChanged(object sender, DownloadProgressChangedArgs e)
 		{
-			int tickCount = Environment.TickCount;
+			int curTicks = Environment.TickCount;
 			try
 			{
 				if (prevTicks == 0)
 				{
-					prevTicks = tickCount;
+					prevTicks = curTicks;
 				}
-				int num = tickCount - prevTicks;
-				string text = ((Data.LANGUAGES_GAME == "rus") ? ((num > 0) ? (Convert.ToDouble(e.BytesRead) / 1024.0 / 1024.0 / (double)num * 1000.0).ToString("0.00") + " МБ/с" : "0,00 МБ/с") : ((num <= 0) ? "0,00 MB/s" : (Convert.ToDouble(e.BytesRead) / 1024.0 / 1024.0 / (double)num * 1000.0).ToString("0.00") + " MB/s"));
-				prevTicks = tickCount;
-				MainWindow.MW.ProcessEff((int)e.ProgressPercentage);
+				int ticksPassed = curTicks - prevTicks;
+				string speed = ((Data.LANGUAGES_GAME == "rus") ? ((ticksPassed > 0) ? (Convert.ToDouble(e.BytesRead) / 1024.0 / 1024.0 / ticksPassed * 1000.0).ToString("0.00") + " МБ/с" : "0,00 МБ/с") : ((ticksPassed <= 0) ? "0,00 MB/s" : (Convert.ToDouble(e.BytesRead) / 1024.0 / 1024.0 / ticksPassed * 1000.0).ToString("0.00") + " MB/s"));
+				prevTicks = curTicks;
+				MainWindow.MW.ProcessEff(e.ProgressPercentage);
 				if (loadFile == "Version")
 				{
 					Data.LOAD_CLIENT_INFO = "";
 					if (Data.LANGUAGES_GAME == "rus")
 					{
-						MainWindow.MW.ProcessTxt("Загрузка клиента игры: " + loadFile + " (1/1) - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), text));
+						MainWindow.MW.ProcessTxt("Загрузка клиента игры: " + loadFile + " (1/1) - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), speed));
 					}
 					else
 					{
-						MainWindow.MW.ProcessTxt("Downloading the game client: " + loadFile + " (1/1) - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), text));
+						MainWindow.MW.ProcessTxt("Downloading the game client: " + loadFile + " (1/1) - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), speed));
 					}
 				}
 				else if (Data.LANGUAGES_GAME == "rus")
 				{
 					Data.LOAD_CLIENT_INFO = string.Concat("Загрузка клиента игры: ", loadFile, "(", countTotalLoadFiles, " / ", countLoadFilesAll, ") - ", e.ProgressPercentage.ToString("0"), "% ", "0,00 МБ/с");
-					MainWindow.MW.ProcessTxt("Загрузка клиента игры: " + loadFile + " (" + countTotalLoadFiles + "/" + countLoadFilesAll + ") - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), text));
+					MainWindow.MW.ProcessTxt("Загрузка клиента игры: " + loadFile + " (" + countTotalLoadFiles + "/" + countLoadFilesAll + ") - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), speed));
 				}
 				else
 				{
 					Data.LOAD_CLIENT_INFO = string.Concat("Downloading the game client: ", loadFile, "(", countTotalLoadFiles, " / ", countLoadFilesAll, ") - ", e.ProgressPercentage.ToString("0"), "% ", "0,00 MB/s");
-					MainWindow.MW.ProcessTxt("Downloading the game client: " + loadFile + " (" + countTotalLoadFiles + "/" + countLoadFilesAll + ") - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), text));
+					MainWindow.MW.ProcessTxt("Downloading the game client: " + loadFile + " (" + countTotalLoadFiles + "/" + countLoadFilesAll + ") - " + string.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), speed));
 				}
 			}
 			catch (Exception ex)
