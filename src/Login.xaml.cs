@@ -223,19 +223,19 @@ namespace Launcher
             try
             {
                 // Получаем Iterations.
-                ResponseAuth r = IterationsAsync(inputLogin.Text);
+                ResponseAuth iterations = GetIterations(inputLogin.Text);
 
                 // Есть ошибка.
-                if (r.Code != 0)
+                if (iterations.Code != 0)
                 {
                     if (Data.LANGUAGES_GAME == "rus")
-                        errorEnter.Content = r.Message;
+                        errorEnter.Content = iterations.Message;
                     else
                     {
-                        if (r.Message.Length > 9)
+                        if (iterations.Message.Length > 9)
                         {
-                            if (r.Message.Substring(0, 8) == "Неверный")
-                                errorEnter.Content = "Wrong login or password. Remaining attempts: " + r.Message.Substring(r.Message.Length - 1, 1);
+                            if (iterations.Message.Substring(0, 8) == "Неверный")
+                                errorEnter.Content = "Wrong login or password. Remaining attempts: " + iterations.Message.Substring(iterations.Message.Length - 1, 1);
                             else
                                 errorEnter.Content = "Data processing error";
                         }
@@ -247,9 +247,9 @@ namespace Launcher
                 }
 
                 // Iterations получены.
-                if (r.Code == 0 && r.Message == "success")
+                if (iterations.Code == 0 && iterations.Message == "success")
                 {
-                    Data.AUTH_ITERATIONS = Convert.ToInt32(r.Token);
+                    Data.AUTH_ITERATIONS = Convert.ToInt32(iterations.Token);
 
                     if (Data.AUTH_ITERATIONS < 2)
                     {
@@ -270,29 +270,29 @@ namespace Launcher
                 }
 
                 // Получаем Authenticate.
-                ResponseAuth d = LoginAsync(inputLogin.Text, inputPassword.Password);
+                ResponseAuth auth = Authenticate(inputLogin.Text, inputPassword.Password);
 
                 // Есть ошибка.
-                if (d.Code != 0)
+                if (auth.Code != 0)
                 {
                     if (Data.LANGUAGES_GAME == "rus")
-                        errorEnter.Content = d.Message;
+                        errorEnter.Content = auth.Message;
                     else
                     {
-                        if (d.Message.Length > 9)
+                        if (auth.Message.Length > 9)
                         {
-                            if (d.Message.Substring(0, 8) == "Неверный")
-                                errorEnter.Content = "Wrong login or password. Remaining attempts: " + d.Message.Substring(d.Message.Length - 1, 1);
-                            else if (d.Message.Substring(0, 9) == "Превышено")
+                            if (auth.Message.Substring(0, 8) == "Неверный")
+                                errorEnter.Content = "Wrong login or password. Remaining attempts: " + auth.Message.Substring(auth.Message.Length - 1, 1);
+                            else if (auth.Message.Substring(0, 9) == "Превышено")
                             {
-                                int start = d.Message.IndexOf("через");
-                                int end = d.Message.IndexOf("минут");
-                                string min = d.Message.Substring(start + 6, (end - start) - 7);
+                                int start = auth.Message.IndexOf("через");
+                                int end = auth.Message.IndexOf("минут");
+                                string min = auth.Message.Substring(start + 6, (end - start) - 7);
                                 errorEnter.Content = "The number of login attempts exceeded.\r\nPlease try again in " + min + " minutes.";
                             }
-                            else if (d.Message == "Доступ в игру закрыт")
+                            else if (auth.Message == "Доступ в игру закрыт")
                                 errorEnter.Content = "Access to the game is closed";
-                            else if (d.Message == "Аккаунт заблокирован")
+                            else if (auth.Message == "Аккаунт заблокирован")
                                 errorEnter.Content = "Account is blocked";
                             else
                                 errorEnter.Content = "Data processing error";
@@ -305,9 +305,9 @@ namespace Launcher
                 }
                 
                 // Получен ключ авторизации.
-                if (d.Code == 0 && d.Message == "success")
+                if (auth.Code == 0 && auth.Message == "success")
                 {
-                    Data.AUTH_KEY = d.Token;
+                    Data.AUTH_KEY = auth.Token;
                     Data.IS_LOGING = true;
                     checkEnter.Content = "";
                     infoEnter.Content = Data.LANGUAGES_GAME == "rus" ? "Успешная авторизация!" : "Successful authorization!";
@@ -335,12 +335,12 @@ namespace Launcher
                     ResetAuthorization();
                 }
             }
-            catch (Exception r)
+            catch (Exception err)
             {
                 checkEnter.Content = "";
                 errorEnter.Content = "";
                 infoEnter.Content = "";
-                Log.WriteLog(r.ToString());
+                Log.WriteLog(err.ToString());
 
                 if (Data.LANGUAGES_GAME == "rus")
                     MessageDialog.Display("Ошибка", "Не удалось пройти Авторизацию.\r\nПопробуйте Авторизоваться повторно.", false); 
@@ -355,7 +355,7 @@ namespace Launcher
         /// </summary>
         /// <param name="login">Логин</param>
         /// <returns>Ответ, полученный в JSON формате.</returns>
-        private ResponseAuth IterationsAsync(string login)
+        private ResponseAuth GetIterations(string login)
         {
             string json = "";
             try
@@ -367,7 +367,7 @@ namespace Launcher
                 hr.Accept = "application/xml";
                 hr.ContentLength = 0;
 
-                using StreamReader reader = new StreamReader(((HttpWebResponse)hr.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001));
+                using StreamReader reader = new StreamReader(hr.GetResponse().GetResponseStream(), Encoding.UTF8);
                 json = reader.ReadToEnd();
             }
             catch (Exception e)
@@ -387,7 +387,7 @@ namespace Launcher
         /// <param name="login">Логин</param>
         /// <param name="password">Пароль</param>
         /// <returns>Ответ, полученный в JSON формате.</returns>
-        private ResponseAuth LoginAsync(string login, string password)
+        private ResponseAuth Authenticate(string login, string password)
         {
             string json = "";
             password = Coding.Encrypt(password, passPhrase, saltValue, hashAlgorithm, Data.AUTH_ITERATIONS, initVector, keySize);
@@ -401,7 +401,7 @@ namespace Launcher
                 hr.Accept = "application/xml";
                 hr.ContentLength = 0;
 
-                using StreamReader reader = new StreamReader(((HttpWebResponse)hr.GetResponse()).GetResponseStream(), Encoding.GetEncoding(65001));
+                using StreamReader reader = new StreamReader(hr.GetResponse().GetResponseStream(), Encoding.UTF8);
                 json = reader.ReadToEnd();
             }
             catch (Exception e)
@@ -446,7 +446,7 @@ namespace Launcher
             // Таймер для Быстрой проверки целостности клиента.
             quickCheckTimer = new DispatcherTimer();
             quickCheckTimer.Interval = TimeSpan.FromMilliseconds(100);
-            quickCheckTimer.Tick += new EventHandler(Timer_QuickCheck);
+            quickCheckTimer.Tick += Timer_QuickCheck;
             quickCheckTimer.Start();
         }
 
