@@ -25,12 +25,12 @@ namespace Launcher
         /// Items for screenComboBox. Each item's Id equals its position, so the combo box index and
         /// the stored screen mode are the same number.
         /// </summary>
-        private static List<ScreenData> ListData;
+        private static List<ScreenData> ListScreenMode;
         /// <summary>
-        /// Items for smoothingComboBox, with the same rule as ListData: Id equals position, which
+        /// Items for smoothingComboBox, with the same rule as ListScreenMode: Id equals position, which
         /// equals the stored anti-aliasing value.
         /// </summary>
-        private static List<ScreenData> ListData2;
+        private static List<ScreenData> ListSmoothing;
 
         #endregion
 
@@ -77,9 +77,9 @@ namespace Launcher
                 // language. Assigning a new ItemsSource further down clears the combo box
                 // selection. That fires the SelectionChanged handlers with index -1 before
                 // Option() restores the values.
-                ListData = new List<ScreenData>();
+                ListScreenMode = new List<ScreenData>();
 
-                ListData2 = new List<ScreenData>();
+                ListSmoothing = new List<ScreenData>();
 
                 if (Data.LANGUAGES_GAME == "rus")
                 {
@@ -108,18 +108,18 @@ namespace Launcher
 
 
                     // screenComboBox
-                    ListData.Add(new ScreenData { Id = 0, Value = "Оконный" });
+                    ListScreenMode.Add(new ScreenData { Id = 0, Value = "Оконный" });
                     // Order matters here: position 1 must stay the full-screen mode, because the
                     // saved screen mode is used directly as this list's index.
-                    ListData.Add(new ScreenData { Id = 1, Value = "Полный" });
-                    ListData.Add(new ScreenData { Id = 2, Value = "Псевдо" });
+                    ListScreenMode.Add(new ScreenData { Id = 1, Value = "Полный" });
+                    ListScreenMode.Add(new ScreenData { Id = 2, Value = "Псевдо" });
 
                     // smoothingComboBox
-                    ListData2.Add(new ScreenData { Id = 0, Value = "Нет" });
+                    ListSmoothing.Add(new ScreenData { Id = 0, Value = "Нет" });
                     // Position 1 must match the anti-aliasing value the game stores for SMAA,
                     // because the index is written to the file unchanged.
-                    ListData2.Add(new ScreenData { Id = 1, Value = "SMAA" });
-                    ListData2.Add(new ScreenData { Id = 2, Value = "FXAA" });
+                    ListSmoothing.Add(new ScreenData { Id = 1, Value = "SMAA" });
+                    ListSmoothing.Add(new ScreenData { Id = 2, Value = "FXAA" });
 
                     // Only one button row is shown at a time. Both rows are wired to the same OK
                     // and Apply handlers.
@@ -153,18 +153,18 @@ namespace Launcher
 
 
                     // screenComboBox
-                    ListData.Add(new ScreenData { Id = 0, Value = "Windowed" });
+                    ListScreenMode.Add(new ScreenData { Id = 0, Value = "Windowed" });
                     // Same order as the Russian list. The two languages must stay
                     // position-for-position identical, or a saved mode would show under a
                     // different name.
-                    ListData.Add(new ScreenData { Id = 1, Value = "Full Screen" });
-                    ListData.Add(new ScreenData { Id = 2, Value = "Borderless" });
+                    ListScreenMode.Add(new ScreenData { Id = 1, Value = "Full Screen" });
+                    ListScreenMode.Add(new ScreenData { Id = 2, Value = "Borderless" });
 
                     // smoothingComboBox
-                    ListData2.Add(new ScreenData { Id = 0, Value = "Not Used" });
+                    ListSmoothing.Add(new ScreenData { Id = 0, Value = "Not Used" });
                     // Same order as the Russian list, for the same reason.
-                    ListData2.Add(new ScreenData { Id = 1, Value = "SMAA" });
-                    ListData2.Add(new ScreenData { Id = 2, Value = "FXAA" });
+                    ListSmoothing.Add(new ScreenData { Id = 1, Value = "SMAA" });
+                    ListSmoothing.Add(new ScreenData { Id = 2, Value = "FXAA" });
 
                     // This is the English counterpart of the Russian button switch above. Both
                     // rows occupy the same grid cell, so one must be hidden.
@@ -179,11 +179,11 @@ namespace Launcher
                 // Replacing ItemsSource resets the selection. This triggers
                 // ScreenComboBox_SelectedIndexChanged with -1, which briefly sets
                 // GameSetting.screenMode to -1 until Option() reads the file again.
-                screenComboBox.ItemsSource = ListData;
+                screenComboBox.ItemsSource = ListScreenMode;
 
                 smoothingComboBox.DisplayMemberPath = "Value";
                 smoothingComboBox.SelectedValuePath = "Id";
-                smoothingComboBox.ItemsSource = ListData2;
+                smoothingComboBox.ItemsSource = ListSmoothing;
             }
             catch (Exception ex)
             {
@@ -211,13 +211,13 @@ namespace Launcher
                 GameSetting.LoadGraphicOptionXml();
                 // Builds a key such as "1920x1080" from the saved width 1920 and height 1080, so
                 // it can be matched against the combo box entries.
-                string valueOption1 = GameSetting.screenWidth.ToString() + "x" + GameSetting.screenHeight.ToString();
+                string screenSize = GameSetting.screenWidth.ToString() + "x" + GameSetting.screenHeight.ToString();
                 // Each case index must equal the position of the same text in the resolution list
                 // in setting.xaml, and the reverse table in
                 // ResolutionComboBox_SelectedIndexChanged. A saved size that matches no case
                 // leaves the previous selection (or none) unchanged, and the saved width and
                 // height are kept as they are.
-                switch (valueOption1)
+                switch (screenSize)
                 {
                     case "800x600": // 0
                         resolutionComboBox.SelectedIndex = 0;
@@ -549,7 +549,7 @@ namespace Launcher
         private void SmoothingComboBox_SelectedIndexChanged(object sender, SelectionChangedEventArgs e)
         {
             // The index is stored directly as the anti-aliasing value written to the file, so
-            // ListData2's order defines the meaning of each number.
+            // ListSmoothing's order defines the meaning of each number.
             GameSetting.antiAliasing = smoothingComboBox.SelectedIndex;
         }
         #endregion
@@ -1073,36 +1073,36 @@ namespace Launcher
                 writer.Close();
 
                 // второй блок
-                using XmlWriter writer1 = XmlWriter.Create(GameSetting.soundFileName, settings);
+                using XmlWriter writerSound = XmlWriter.Create(GameSetting.soundFileName, settings);
                 // начало документа
-                writer1.WriteStartDocument();
+                writerSound.WriteStartDocument();
                 // SoundOption
-                writer1.WriteStartElement("SoundOption");
+                writerSound.WriteStartElement("SoundOption");
                 // totalvolume
-                writer1.WriteStartElement("totalvolume");
+                writerSound.WriteStartElement("totalvolume");
                 // Values are written on the 0–100 scale produced by the slider handlers.
-                writer1.WriteAttributeString("value", GameSetting.totalVolume.ToString());
+                writerSound.WriteAttributeString("value", GameSetting.totalVolume.ToString());
                 // totalvolume
-                writer1.WriteEndElement();
+                writerSound.WriteEndElement();
                 // bgmvolume
-                writer1.WriteStartElement("bgmvolume");
-                writer1.WriteAttributeString("value", GameSetting.bgmVolume.ToString());
+                writerSound.WriteStartElement("bgmvolume");
+                writerSound.WriteAttributeString("value", GameSetting.bgmVolume.ToString());
                 // bgmvolume
-                writer1.WriteEndElement();
+                writerSound.WriteEndElement();
                 // soundeffectvolume
-                writer1.WriteStartElement("soundeffectvolume");
-                writer1.WriteAttributeString("value", GameSetting.soundEffectVolume.ToString());
+                writerSound.WriteStartElement("soundeffectvolume");
+                writerSound.WriteAttributeString("value", GameSetting.soundEffectVolume.ToString());
                 // soundeffectvolume
-                writer1.WriteEndElement();
+                writerSound.WriteEndElement();
                 // environmentsoundvolume
-                writer1.WriteStartElement("environmentsoundvolume");
-                writer1.WriteAttributeString("value", GameSetting.environmentSoundVolume.ToString());
+                writerSound.WriteStartElement("environmentsoundvolume");
+                writerSound.WriteAttributeString("value", GameSetting.environmentSoundVolume.ToString());
                 // environmentsoundvolume
-                writer1.WriteEndElement();
+                writerSound.WriteEndElement();
                 // конец документа
-                writer1.WriteEndDocument();
+                writerSound.WriteEndDocument();
                 // Both files are written at this point. Only now is the success message shown.
-                writer1.Close();
+                writerSound.Close();
 
                 // The message follows the current language at save time.
                 infoSetting.Content = Data.LANGUAGES_GAME == "rus" ? "Настройки успешно сохранены!" : "Settings successfully saved!";
