@@ -14,7 +14,7 @@ namespace Launcher
         public static async void UpdateClient()
         {
             bool is_load_patch_hash = false;
-            bool error_load_path = false;
+            bool error_load_patch = false;
 
             await Task.Delay(1);
             MainWindow.MW.ProcessEff(0);
@@ -33,7 +33,7 @@ namespace Launcher
 
                 for (int i = 1; i <= Data.SERVER_CLIENT_VERSION; i++)
                 {
-                    Data.PATCH_HASH[i - 1] = IniFile.ReadUrlStrMD5(UrlHashFile, "ps" + i.ToString("D" + 4) + ".patch");
+                    Data.PATCH_HASH[i - 1] = IniFile.ReadUrlStrMD5(UrlHashFile, "ps" + i.ToString("D4") + ".patch");
                 }
 
                 _wc.Dispose();
@@ -66,7 +66,7 @@ namespace Launcher
 
                 try
                 {
-                    string patchName = "ps" + updateNumber.ToString("D" + 4) + ".patch";
+                    string patchName = "ps" + updateNumber.ToString("D4") + ".patch";
                     string patchUrlPath = Data.SERVER_PATH_FOLDER + patchName;
 
                     if (Helper.FileExistsUrl(patchUrlPath))
@@ -94,7 +94,7 @@ namespace Launcher
                             {
                                 if (String.Compare(Md5Hash.GetMd5Hash(patchPath), Data.PATCH_HASH[updateNumber - 1]) != 0)
                                 {
-                                    error_load_path = true;
+                                    error_load_patch = true;
                                     await Task.Delay(1);
 
                                     if (Data.LANGUAGES_GAME == "rus")
@@ -114,7 +114,7 @@ namespace Launcher
                                 }
                                 else
                                 {
-                                    error_load_path = false;
+                                    error_load_patch = false;
                                 }
                             }
 
@@ -127,9 +127,9 @@ namespace Launcher
                             {
                                 string gameRootDir = Path.GetFullPath(Environment.CurrentDirectory + "\\");
 
-                                foreach (var files in archive.Entries)
+                                foreach (var entry in archive.Entries)
                                 {
-                                    newFilesPatch = Path.GetFullPath(Path.Combine(gameRootDir, files.FullName));
+                                    newFilesPatch = Path.GetFullPath(Path.Combine(gameRootDir, entry.FullName));
 
                                     if (!newFilesPatch.StartsWith(gameRootDir, StringComparison.OrdinalIgnoreCase))
                                     {
@@ -143,14 +143,14 @@ namespace Launcher
                                         Directory.CreateDirectory(newFilesDir);
                                     }
 
-                                    if (File.Exists(newFilesDir + "\\" + files.Name))
+                                    if (File.Exists(newFilesDir + "\\" + entry.Name))
                                     {
-                                        Helper.DeleteFile(newFilesDir + "\\" + files.Name, 50);
+                                        Helper.DeleteFile(newFilesDir + "\\" + entry.Name, 50);
                                     }
 
-                                    if (files.Name != "")
+                                    if (entry.Name != "")
                                     {
-                                        files.ExtractToFile(newFilesPatch, true);
+                                        entry.ExtractToFile(newFilesPatch, true);
                                     }
                                 }
                             }
@@ -165,9 +165,9 @@ namespace Launcher
                                 Data.IS_LAUNCHER_UPDATE_FILES = true;
                                 AnimationGameUpdate();
 
-                                foreach (var files in dir.GetDirectories())
+                                foreach (var subDir in dir.GetDirectories())
                                 {
-                                    SahData.PatchFiles(files);
+                                    SahData.PatchFiles(subDir);
                                 }
                                 
                                 SahData.PatchFiles(dir);
@@ -223,7 +223,7 @@ namespace Launcher
 
             wc.Dispose();
 
-            if (error_load_path)
+            if (error_load_patch)
             {
                 currentUpdate = 0;
                 UpdateClient();

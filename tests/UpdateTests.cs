@@ -61,8 +61,8 @@ namespace Launcher.Tests
                 Environment.CurrentDirectory = game;
 
                 DirectoryInfo dir = new DirectoryInfo(temp);
-                foreach (var files in dir.GetDirectories())
-                    SahData.PatchFiles(files);
+                foreach (var subDir in dir.GetDirectories())
+                    SahData.PatchFiles(subDir);
                 SahData.PatchFiles(dir);
 
                 Assert.Equal("new", File.ReadAllText(Path.Combine(game, "Bin64", "x.dll")));
