@@ -23,11 +23,8 @@ namespace Launcher {
             {
                 if (lines[i].IndexOf(key + "=") == 0)
                 {
-                    string str = lines[i];
-                    int l = lines[i].Length;
                     int keyL = key.Length + 1;
-                    int lineLength = l - keyL;
-                    return Convert.ToInt32(str.Substring(keyL, lineLength));
+                    return Convert.ToInt32(lines[i].Substring(keyL));
                 }
             }
             return -1;
@@ -40,11 +37,8 @@ namespace Launcher {
             {
                 if (lines[z].IndexOf(key + "=") == 0)
                 {
-                    String str = lines[z];
-                    Int32 l = lines[z].Length;
                     Int32 keyL = key.Length + 1;
-                    Int32 lineLength = l - keyL;
-                    result = str.Substring(keyL, lineLength);
+                    result = lines[z].Substring(keyL);
                     if (result.Length <= 32)
                         return result;
                     else
