@@ -107,17 +107,17 @@ namespace Launcher
 
                 DirectoryInfo dirBaseInfo = new DirectoryInfo(dirRoot);
 
-                foreach (var dirBaseFullName in dirBaseInfo.EnumerateDirectories("*"))
+                foreach (var dirBase in dirBaseInfo.EnumerateDirectories("*"))
                 {
                     if (Data.IS_VERIF_CLOSE)
                         break;
 
-                    string driBaseName = dirBaseFullName.FullName.Replace(dirRoot + "\\", "");
+                    string dirBaseName = dirBase.FullName.Replace(dirRoot + "\\", "");
 
-                    if (driBaseName != "Bin64" && driBaseName != "Engine" && driBaseName != "Game")
+                    if (dirBaseName != "Bin64" && dirBaseName != "Engine" && dirBaseName != "Game")
                         continue;
 
-                    foreach (var file in dirBaseFullName.EnumerateFiles("*", SearchOption.AllDirectories))
+                    foreach (var file in dirBase.EnumerateFiles("*", SearchOption.AllDirectories))
                     {
                         if (Data.IS_VERIF_CLOSE)
                             break;
