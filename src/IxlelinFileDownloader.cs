@@ -89,7 +89,7 @@ namespace Launcher {
         /// Выполнение загрузки с учётом прерывания
         /// </summary>
         public void StartDownload() {
-            bool one = true;
+            bool isFirstFragment = true;
             try {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
@@ -115,9 +115,9 @@ namespace Launcher {
                 TotalBytesRead = fileStream.Length;
                 Position = fileStream.Length; //appending to file
                 while (TotalBytesRead < Length && !Data.PAUSE) {
-                    if (one == true) {
+                    if (isFirstFragment == true) {
                         startTime = DateTime.Now;
-                        one = false;
+                        isFirstFragment = false;
                     } else {
                         CalcAndSetChunkSize();
                         startTime = DateTime.Now;
@@ -188,7 +188,7 @@ namespace Launcher {
         }
         protected void OnProgressChanged(uint bytes_read){
             if (ProgressChanged != null) {
-                var progress = (uint)(((float)TotalBytesRead / (float)Length) * 100d);
+                var progress = (uint)(((float)TotalBytesRead / Length) * 100d);
                 ProgressChanged(this, new DownloadProgressChangedArgs(filename, progress, bytes_read));
             }
         }

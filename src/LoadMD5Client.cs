@@ -121,7 +121,7 @@ namespace Launcher{
                     speed = ticksPassed > 0 ? (Convert.ToDouble(e.BytesRead) / 1024.0 / 1024.0 / ticksPassed * 1000.0).ToString("0.00") + " MB/s" : "0,00 MB/s"; 
                 }
                 prevTicks = curTicks;
-                MainWindow.MW.ProcessEff((int)e.ProgressPercentage);
+                MainWindow.MW.ProcessEff(e.ProgressPercentage);
                 if (Data.LANGUAGES_GAME == "rus"){
                     Data.LOAD_CLIENT_INFO = "Загрузка файлов игры: " + fileName + "(" + countTotalLoadFiles.ToString() + " / " + countLoadFilesAll.ToString() + ") - " + e.ProgressPercentage.ToString("0") + "% 0,00 МБ/с";
                     MainWindow.MW.ProcessTxt("Загрузка файлов игры: " + fileName + " (" + countTotalLoadFiles.ToString() + "/" + countLoadFilesAll.ToString() + ") - " + String.Format("{0}% {1}", e.ProgressPercentage.ToString("0"), speed));
@@ -149,7 +149,6 @@ namespace Launcher{
             try {
                 if (outFile.Length > 0) {
                     if (File.Exists(outFile)){
-                        FileInfo outFileDirectoryInfo = new FileInfo(outFile);
                         string outFilePath = Environment.CurrentDirectory + "\\" + outFileDirectory + "\\" + fileName;
                         EnsureInsideGameFolder(outFilePath);
                         EnsureInsideGameFolder(Environment.CurrentDirectory + "\\" + outFileDirectory);
